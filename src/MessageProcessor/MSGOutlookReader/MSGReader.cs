@@ -199,6 +199,8 @@ namespace TORTEZA.MsgEngine
                 m_dTblFolders.Columns.Add("Folder ID", typeof(string));
             m_FolderObj = new System.Collections.ArrayList();
             m_ScannedFolders = new Dictionary<string, string>();
+            m_objMailbox = new TORTEZA.SysMessagingItems.Mailbox { m_objMailboxID = m_mailBoxId };
+            m_objFolder = new Folder { m_objFolderID = new MessageId { m_strFolderID = System.Guid.NewGuid().ToString(), m_strFolderPath = m_strMSGFolderPathForMSG } };
         }
         #endregion
 
@@ -494,7 +496,7 @@ namespace TORTEZA.MsgEngine
                         objMail.Size = (int)objInfo.Length;
                         if (!System.IO.Directory.Exists(TORTEZA.MessagingHelper.MessageClass.TempMailPath))
                             System.IO.Directory.CreateDirectory(TORTEZA.MessagingHelper.MessageClass.TempMailPath);
-                        objMail.m_strEMLFilePath = MessageClass.TempMailPath + "\\" + Guid.NewGuid().ToString() + ".eml";
+                        objMail.m_strEMLFilePath = Path.Combine(MessageClass.TempMailPath, Guid.NewGuid().ToString() + ".eml");
                         MailManipulator objManuplatorClass = new MailManipulator();
                         objMail.MD5 = objManuplatorClass.GetMD5Value(objMail);
                         objManuplatorClass.convertEmailItemToEml(ref objMail, objMail.m_strEMLFilePath, MessageClass.TempMailPath);
