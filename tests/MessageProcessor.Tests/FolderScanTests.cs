@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+using TORTEZA.Reader;
+using TORTEZA.SysMessagingItems;
+using Xunit;
+
+using static MessageProcessor.Tests.TestMail;
+
+namespace MessageProcessor.Tests
+{
+    public class FolderScanTests
+    {
+        [Fact]
+        public void Job1_TheMailboxRaisesTheFolderOfMsgFiles_ButNotForAMissingOrEmptyId()
+        {
+            string strFolder = NewFolder();
+            IReader objReader = NewReader(strFolder, NewFolder());
+            Mailbox objMailbox = null;
+            List<Folder> lstFolders = new List<Folder>();
+            objReader.eGetMailbox += delegate (Mailbox p_objMailbox) { objMailbox = p_objMailbox; };
+            objReader.eGetFolder += delegate (Folder p_objFolder) { lstFolders.Add(p_objFolder); };
+
+            Assert.Equal(1u, objReader.GetAllMailBoxes());
+            objReader.GetAllFolders(null);
+            objReader.GetAllFolders(new MailboxID(objMailbox.m_objMailboxID.m_strReaderID, ""));
+            Assert.Empty(lstFolders);
+
+            objReader.GetAllFolders(objMailbox.m_objMailboxID);
+            Assert.Equal(strFolder, ((MessageId)Assert.Single(lstFolders).m_objFolderID).m_strFolderPath);
+        }
+
+        [Fact]
+        public void Job2_AScanRaisesEveryMailWithItsPropertiesAndWritesItsCopies()
+        {
+            string strFolder = NewFolder();
+            string strDest = NewFolder();
+            WriteMsg(strFolder, "first.msg", "First", delegate (MsgKit.Email p_objEmail)
+            {
+                p_objEmail.BodyHtml = "<p>First</p>";
+                p_objEmail.InternetMessageId = "<first@example.com>";
+                p_objEmail.Attachments.Add(new MemoryStream(new byte[] { 1, 2, 3 }), "data.bin");
+            });
+            WriteMsg(strFolder, "second.msg", "Second");
+
+            uint uiCount;
+            List<Mail> lstMails = Scan(NewReader(strFolder, strDest), out uiCount);
+
+            Assert.Equal(2u, uiCount);
+            Assert.Equal(2, lstMails.Count);
+            Mail objMail = lstMails.Single(p_objMail => p_objMail.Subject == "First");
+            Assert.Equal("First", objMail.ConversationTopic);
+            Assert.Equal("IPM.Note", objMail.IPMClass);
+            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc).ToLocalTime(), objMail.SentOn);
+            Assert.Equal("Body of First", objMail.Body.TrimEnd());
+            Assert.Equal(3, objMail.BodyFormat);
+            Assert.Contains("<p>First</p>", objMail.HTMLBody);
+            Assert.Equal("To One<to@example.com>", objMail.To);
+            Assert.Equal("Cc One<cc@example.com>", objMail.CC);
+            Assert.Equal("Bcc One<bcc@example.com>", objMail.BCC);
+            Assert.Equal("Sender Name", objMail.SenderName);
+            Assert.Equal("sender@example.com", objMail.SenderEmailAddress);
+            Assert.Equal("SMTP", objMail.SenderEmailType);
+            Assert.Equal("<first@example.com>", objMail.InternetMessageID);
+            Assert.Equal(new FileInfo(Path.Combine(strFolder, "first.msg")).Length, objMail.Size);
+            Assert.Equal("first.msg", objMail.m_objMailID.m_strMailID);
+
+            Attachment objAttachment = (Attachment)Assert.Single(objMail.Attachments);
+            Assert.Equal("data.bin", objAttachment.FileName);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(strDest, "data.bin")));
+
+            Assert.Equal(strDest, Path.GetDirectoryName(objMail.m_strEMLFilePath));
+            Assert.Contains("Subject: First", File.ReadAllText(objMail.m_strEMLFilePath));
+            Assert.Matches("^[0-9A-F]{32}$", objMail.MD5);
+            Assert.NotEqual(objMail.MD5, lstMails.Single(p_objMail => p_objMail.Subject == "Second").MD5);
+        }
+
+        [Fact]
+        public void Job2_AScanOfAFolderThatIsNotThereCompletesWithNone()
+        {
+            uint uiCount;
+            List<Mail> lstMails = Scan(NewReader(Path.Combine(NewFolder(), "missing"), NewFolder()), out uiCount);
+
+            Assert.Equal(0u, uiCount);
+            Assert.Empty(lstMails);
+        }
+
+        [Fact]
+        public void Job11_AnErrorIsAppendedToTheLogAsADatedLine()
+        {
+            string strFolder = NewFolder();
+            WriteMsg(strFolder, "mail.msg", "Logged");
+            string strLogPath = Path.Combine(AppContext.BaseDirectory, "MailAnalyser.log");
+            long lStart = File.Exists(strLogPath) ? new FileInfo(strLogPath).Length : 0;
+
+            uint uiCount;
+            Scan(NewReader(strFolder, NewFolder()), out uiCount);
+
+            string strAppended = Encoding.UTF8.GetString(File.ReadAllBytes(strLogPath).Skip((int)lStart).ToArray());
+            Assert.Matches(new Regex(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\tMailAnalyser\tgetMailObj\tUnable to find the licence file\.\r?$", RegexOptions.Multiline), strAppended);
+        }
+    }
+}
