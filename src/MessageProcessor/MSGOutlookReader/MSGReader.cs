@@ -244,7 +244,7 @@ namespace TORTEZA.MsgEngine
 
                 if (m_ScannedFolders.TryGetValue(p_objMailId.m_objFolderID.m_strFolderID, out strFolderPath))
                 {
-                    objMail = getMailObj(strFolderPath.TrimEnd('\\') + "\\" + p_objMailId.m_strMailID.TrimStart('\\'), p_objMailId.m_objFolderID.m_strFolderID, false);
+                    objMail = getMailObj(Path.Combine(strFolderPath.TrimEnd('\\'), p_objMailId.m_strMailID.TrimStart('\\')), p_objMailId.m_objFolderID.m_strFolderID, false);
                 }
                 else
                 {
@@ -275,7 +275,7 @@ namespace TORTEZA.MsgEngine
 
                 if (m_ScannedFolders.TryGetValue(p_objAttachmentId.m_objItemID.m_objFolderID.m_strFolderID, out strFolderPath))
                 {
-                    objMail = getMailObj(strFolderPath.TrimEnd('\\') + "\\" + p_objAttachmentId.m_objItemID.m_strGenericID.TrimStart('\\'), p_objAttachmentId.m_objItemID.m_objFolderID.m_strFolderID, false);
+                    objMail = getMailObj(Path.Combine(strFolderPath.TrimEnd('\\'), p_objAttachmentId.m_objItemID.m_strGenericID.TrimStart('\\')), p_objAttachmentId.m_objItemID.m_objFolderID.m_strFolderID, false);
                 }
                 else
                 {
@@ -1502,7 +1502,10 @@ namespace TORTEZA.MsgEngine
                 
                 if (null != objMailItem)
                     if (null != eGetMail)
+                    {
                         eGetMail(objMailItem);
+                        iCountIndex++;
+                    }
             }
             return iCountIndex;
         }
@@ -1524,6 +1527,11 @@ namespace TORTEZA.MsgEngine
                 {
 
                     TORTEZA.SysMessagingItems.MessageId objEmailId = (p_objFolderIds as TORTEZA.SysMessagingItems.MessageId);
+
+                    if (!m_ScannedFolders.ContainsKey(objEmailId.m_strFolderID))
+                    {
+                        m_ScannedFolders.Add(objEmailId.m_strFolderID, objEmailId.m_strFolderPath);
+                    }
                     
                     string strFolderPath = objEmailId.m_strFolderPath;
                     if (System.IO.Directory.Exists(strFolderPath))
