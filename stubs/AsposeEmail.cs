@@ -134,8 +134,9 @@ namespace Aspose.Email.Outlook
             get
             {
                 object objNative = m_objProperties.Get(0x10160003);
-                if (objNative != null && Enum.IsDefined(typeof(BodyContentType), Convert.ToInt32(objNative)))
-                    return (BodyContentType)Convert.ToInt32(objNative);
+                int iNative = objNative == null ? 0 : Convert.ToInt32(objNative);
+                if (Enum.IsDefined(typeof(BodyContentType), iNative))
+                    return (BodyContentType)iNative;
                 if (m_objProperties.Contains(0x10130102))
                     return BodyContentType.Html;
                 if (m_objProperties.Contains(0x10090102))
@@ -152,6 +153,7 @@ namespace Aspose.Email.Outlook
                 foreach (Storage.Recipient objRecipient in m_objMessage.Recipients)
                 {
                     MapiRecipient objMapiRecipient = new MapiRecipient();
+                    // MsgReader numbers To, Cc and Bcc as MAPI does.
                     objMapiRecipient.RecipientType = (MapiRecipientType)(int)objRecipient.Type.GetValueOrDefault();
                     objMapiRecipient.EmailAddress = objRecipient.Email;
                     objMapiRecipient.DisplayName = objRecipient.DisplayName;
