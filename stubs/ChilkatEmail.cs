@@ -95,9 +95,10 @@ namespace Chilkat
         public int Size { get { return m_iSize; } }
         public DateTime LocalDate { get { return m_objMessage.Date.LocalDateTime; } }
 
-        public string From { get { return format(m_objMessage.From.Mailboxes.FirstOrDefault()); } }
-        public string FromName { get { MailboxAddress objFrom = m_objMessage.From.Mailboxes.FirstOrDefault(); return objFrom == null ? null : objFrom.Name; } }
-        public string FromAddress { get { MailboxAddress objFrom = m_objMessage.From.Mailboxes.FirstOrDefault(); return objFrom == null ? null : objFrom.Address; } }
+        public string From { get { return format(fromMailbox); } }
+        public string FromName { get { return fromMailbox == null ? null : fromMailbox.Name; } }
+        public string FromAddress { get { return fromMailbox == null ? null : fromMailbox.Address; } }
+        private MailboxAddress fromMailbox { get { return m_objMessage.From.Mailboxes.FirstOrDefault(); } }
         public string ReplyTo { get { return string.Join(", ", m_objMessage.ReplyTo.Mailboxes.Select(format)); } }
 
         public int NumTo { get { return m_objMessage.To.Mailboxes.Count(); } }
