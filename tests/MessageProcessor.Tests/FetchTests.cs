@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 
 using TORTEZA.MailExaminerCommon;
 using TORTEZA.MsgEngine;
@@ -95,10 +94,10 @@ namespace MessageProcessor.Tests
             Assert.Equal("data.bin", objAttachment.FileName);
             Assert.Equal(new byte[] { 1, 2, 3 }, objAttachment.AsArray);
 
-            string strLogPath = Path.Combine(AppContext.BaseDirectory, "MailAnalyser.log");
-            long lStart = new FileInfo(strLogPath).Length;
-            Assert.Null(((IReader)objReader).GetAttachment(new AttachmentID("reader", "mailbox", "never scanned", "first.msg", "0")));
-            Assert.Contains("\tGetAttachment\tFolder id not found.", Encoding.UTF8.GetString(File.ReadAllBytes(strLogPath).Skip((int)lStart).ToArray()));
+            Attachment objNotFound = objAttachment;
+            string strLogged = LoggedDuring(delegate { objNotFound = ((IReader)objReader).GetAttachment(new AttachmentID("reader", "mailbox", "never scanned", "first.msg", "0")); });
+            Assert.Null(objNotFound);
+            Assert.Contains("\tGetAttachment\tFolder id not found.", strLogged);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 
 using TORTEZA.Reader;
@@ -94,13 +93,10 @@ namespace MessageProcessor.Tests
         {
             string strFolder = NewFolder();
             WriteMsg(strFolder, "mail.msg", "Logged");
-            string strLogPath = Path.Combine(AppContext.BaseDirectory, "MailAnalyser.log");
-            long lStart = File.Exists(strLogPath) ? new FileInfo(strLogPath).Length : 0;
-
             uint uiCount;
-            Scan(NewReader(strFolder, NewFolder()), out uiCount);
 
-            string strAppended = Encoding.UTF8.GetString(File.ReadAllBytes(strLogPath).Skip((int)lStart).ToArray());
+            string strAppended = LoggedDuring(delegate { Scan(NewReader(strFolder, NewFolder()), out uiCount); });
+
             Assert.Matches(new Regex(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\tMailAnalyser\tgetMailObj\tUnable to find the licence file\.\r?$", RegexOptions.Multiline), strAppended);
         }
     }

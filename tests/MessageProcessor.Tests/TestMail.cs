@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
 using System.Threading;
 
 using TORTEZA.MsgEngine;
@@ -44,6 +46,17 @@ namespace MessageProcessor.Tests
                 objEmail.Save(strPath);
             }
             return strPath;
+        }
+
+        /// <summary>
+        ///  What the reader's error log gained while p_objAction ran.
+        /// </summary>
+        public static string LoggedDuring(Action p_objAction)
+        {
+            string strLogPath = Path.Combine(AppContext.BaseDirectory, "MailAnalyser.log");
+            long lStart = File.Exists(strLogPath) ? new FileInfo(strLogPath).Length : 0;
+            p_objAction();
+            return Encoding.UTF8.GetString(File.ReadAllBytes(strLogPath).Skip((int)lStart).ToArray());
         }
 
         public static MSGReader NewReader(string p_strFolder, string p_strDestFolder)
