@@ -101,12 +101,12 @@ namespace Chilkat
         private MailboxAddress fromMailbox { get { return m_objMessage.From.Mailboxes.FirstOrDefault(); } }
         public string ReplyTo { get { return string.Join(", ", m_objMessage.ReplyTo.Mailboxes.Select(format)); } }
 
-        public int NumTo { get { return m_objMessage.To.Mailboxes.Count(); } }
-        public int NumCC { get { return m_objMessage.Cc.Mailboxes.Count(); } }
-        public int NumBcc { get { return m_objMessage.Bcc.Mailboxes.Count(); } }
-        public string GetTo(int p_iIndex) { return format(m_objMessage.To.Mailboxes.ElementAt(p_iIndex)); }
-        public string GetCC(int p_iIndex) { return format(m_objMessage.Cc.Mailboxes.ElementAt(p_iIndex)); }
-        public string GetBcc(int p_iIndex) { return format(m_objMessage.Bcc.Mailboxes.ElementAt(p_iIndex)); }
+        public int NumTo { get { return addresses(HeaderId.To).Count; } }
+        public int NumCC { get { return addresses(HeaderId.Cc).Count; } }
+        public int NumBcc { get { return addresses(HeaderId.Bcc).Count; } }
+        public string GetTo(int p_iIndex) { return addresses(HeaderId.To)[p_iIndex]; }
+        public string GetCC(int p_iIndex) { return addresses(HeaderId.Cc)[p_iIndex]; }
+        public string GetBcc(int p_iIndex) { return addresses(HeaderId.Bcc)[p_iIndex]; }
 
         public bool HasHtmlBody() { return m_objMessage.HtmlBody != null; }
         public string GetHtmlBody() { return m_objMessage.HtmlBody; }
@@ -121,6 +121,37 @@ namespace Chilkat
             if (p_objAddress == null)
                 return null;
             return string.IsNullOrEmpty(p_objAddress.Name) ? p_objAddress.Address : p_objAddress.Name + " <" + p_objAddress.Address + ">";
+        }
+
+        /// <summary>
+        ///  Every address of the headers p_objHeaderId, in order, split at the commas outside double quotes:
+        ///  formatted where MimeKit makes a mailbox of it, else as it was written, trimmed.
+        /// </summary>
+        private List<string> addresses(HeaderId p_objHeaderId)
+        {
+            List<string> lstAddresses = new List<string>();
+            foreach (Header objHeader in m_objMessage.Headers.Where(objItem => objItem.Id == p_objHeaderId))
+            {
+                string strText = Encoding.UTF8.GetString(objHeader.RawValue);
+                bool bQuoted = false;
+                int iStart = 0;
+                for (int iIndex = 0; iIndex <= strText.Length; iIndex++)
+                {
+                    if (iIndex < strText.Length && strText[iIndex] == '"')
+                        bQuoted = !bQuoted;
+                    else if (iIndex == strText.Length || (strText[iIndex] == ',' && !bQuoted))
+                    {
+                        string strAddress = strText.Substring(iStart, iIndex - iStart).Trim();
+                        iStart = iIndex + 1;
+                        MailboxAddress objMailbox;
+                        if (MailboxAddress.TryParse(strAddress, out objMailbox))
+                            lstAddresses.Add(format(objMailbox));
+                        else if (strAddress.Length > 0)
+                            lstAddresses.Add(strAddress);
+                    }
+                }
+            }
+            return lstAddresses;
         }
 
         #endregion

@@ -87,6 +87,7 @@ namespace MessageProcessor.Tests
             objMessage.To.Add(new MailboxAddress("To One", "to@example.com"));
             objMessage.To.Add(new MailboxAddress("", "two@example.com"));
             objMessage.Cc.Add(new MailboxAddress("Cc One", "cc@example.com"));
+            objMessage.Headers.Add(HeaderId.Cc, "<<>kim@example.io");
             objMessage.Subject = "Mime subject";
             objMessage.Date = new DateTimeOffset(2023, 3, 4, 5, 6, 7, TimeSpan.FromHours(2));
             BodyBuilder objBuilder = new BodyBuilder { TextBody = "Mime text", HtmlBody = "<p>Mime <img src=\"cid:logo\"></p>" };
@@ -103,7 +104,7 @@ namespace MessageProcessor.Tests
             Assert.Equal("Mime Sender", objMail.SenderName);
             Assert.Equal("mime@example.com", objMail.SenderEmailAddress);
             Assert.Equal("To One <to@example.com>; two@example.com", objMail.To);
-            Assert.Equal("Cc One <cc@example.com>", objMail.CC);
+            Assert.Equal("Cc One <cc@example.com>; kim@example.io", objMail.CC);
             Assert.Equal(objMessage.Date.LocalDateTime, objMail.SentOn);
             Assert.Equal("Mime text", objMail.Body.TrimEnd());
             Assert.Contains("cid:logo", objMail.HTMLBody);
