@@ -24,6 +24,9 @@ namespace Chilkat
         private List<MimePart> m_lstAttachments = new List<MimePart>();
         private List<MimePart> m_lstRelated = new List<MimePart>();
         private List<MessagePart> m_lstMessages = new List<MessagePart>();
+        private List<string> m_lstTo = new List<string>();
+        private List<string> m_lstCc = new List<string>();
+        private List<string> m_lstBcc = new List<string>();
 
         public Email()
         {
@@ -66,6 +69,9 @@ namespace Chilkat
             m_lstRelated.Clear();
             m_lstMessages.Clear();
             collect(p_objMessage.Body);
+            m_lstTo = addresses(HeaderId.To);
+            m_lstCc = addresses(HeaderId.Cc);
+            m_lstBcc = addresses(HeaderId.Bcc);
         }
 
         private void collect(MimeEntity p_objEntity)
@@ -101,12 +107,12 @@ namespace Chilkat
         private MailboxAddress fromMailbox { get { return m_objMessage.From.Mailboxes.FirstOrDefault(); } }
         public string ReplyTo { get { return string.Join(", ", m_objMessage.ReplyTo.Mailboxes.Select(format)); } }
 
-        public int NumTo { get { return addresses(HeaderId.To).Count; } }
-        public int NumCC { get { return addresses(HeaderId.Cc).Count; } }
-        public int NumBcc { get { return addresses(HeaderId.Bcc).Count; } }
-        public string GetTo(int p_iIndex) { return addresses(HeaderId.To)[p_iIndex]; }
-        public string GetCC(int p_iIndex) { return addresses(HeaderId.Cc)[p_iIndex]; }
-        public string GetBcc(int p_iIndex) { return addresses(HeaderId.Bcc)[p_iIndex]; }
+        public int NumTo { get { return m_lstTo.Count; } }
+        public int NumCC { get { return m_lstCc.Count; } }
+        public int NumBcc { get { return m_lstBcc.Count; } }
+        public string GetTo(int p_iIndex) { return m_lstTo[p_iIndex]; }
+        public string GetCC(int p_iIndex) { return m_lstCc[p_iIndex]; }
+        public string GetBcc(int p_iIndex) { return m_lstBcc[p_iIndex]; }
 
         public bool HasHtmlBody() { return m_objMessage.HtmlBody != null; }
         public string GetHtmlBody() { return m_objMessage.HtmlBody; }
