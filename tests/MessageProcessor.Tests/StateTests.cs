@@ -23,15 +23,22 @@ namespace MessageProcessor.Tests
             string strStatePath = Path.Combine(strFolder, "reader.state");
             Guid objGuid = Guid.NewGuid();
             Hashtable objMails = new Hashtable();
-            objMails["first.msg"] = new Mail { Subject = "Saved", m_objMailID = new MailID("reader", "mailbox", "folder", "first.msg") };
-            using (FileStream objStream = File.Create(strStatePath))
+            objMails["first.msg"] = new Mail { Subject = "Saved", m_objMailID = new MailID("reader", "mailbox", "folder", "first.msg"),
+                                               Attachments = new ArrayList { new Attachment { AsArray = new byte[] { 1 }, Attachment_ID = new AttachmentID() } } };
+            Action<string, Hashtable> objSave = delegate (string p_strPath, Hashtable p_objMails)
             {
-                BinaryFormatter objFormatter = new BinaryFormatter();
-                objFormatter.Serialize(objStream, objMails);
-                objFormatter.Serialize(objStream, objGuid);
-            }
+                using (FileStream objStream = File.Create(p_strPath))
+                {
+                    BinaryFormatter objFormatter = new BinaryFormatter();
+                    objFormatter.Serialize(objStream, p_objMails);
+                    objFormatter.Serialize(objStream, objGuid);
+                }
+            };
+            objSave(strStatePath, objMails);
             string strOtherPath = Path.Combine(strFolder, "other.state");
             File.WriteAllText(strOtherPath, "not a saved reader");
+            string strNoMailsPath = Path.Combine(strFolder, "nomails.state");
+            objSave(strNoMailsPath, new Hashtable { { "first.msg", new Version(1, 2) } });
             IReader objReader = new MSGReader(new DeSerialiseParams { m_strDeserialiseFilePath = strStatePath, m_strDestinationPath = NewFolder() }, "");
 
             Assert.True(objReader.DeSerialize(strStatePath));
@@ -40,6 +47,7 @@ namespace MessageProcessor.Tests
             Assert.False(objReader.DeSerialize(""));
             Assert.False(objReader.DeSerialize(Path.Combine(strFolder, "missing.state")));
             Assert.False(objReader.DeSerialize(strOtherPath));
+            Assert.False(objReader.DeSerialize(strNoMailsPath));
             objReader.StopProcess();
             Assert.False(objReader.DeSerialize(strStatePath));
         }

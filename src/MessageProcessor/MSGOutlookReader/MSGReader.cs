@@ -1435,6 +1435,7 @@ namespace TORTEZA.MsgEngine
                 objStream = File.Open(p_strDeSerialiseFilePath, FileMode.Open);
 
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter objBinFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                objBinFormatter.Binder = new SavedStateBinder();
 
                 this.m_objAllMails = (Hashtable)objBinFormatter.Deserialize(objStream);
                 this.m_ReaderGuid = (Guid)objBinFormatter.Deserialize(objStream);
