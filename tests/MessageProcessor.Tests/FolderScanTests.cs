@@ -37,14 +37,17 @@ namespace MessageProcessor.Tests
         public void Job2_AScanRaisesEveryMailWithItsPropertiesAndWritesItsCopies()
         {
             string strFolder = NewFolder();
-            string strDest = NewFolder();
+            string strDest = Path.Combine(NewFolder(), "not yet made");
             WriteMsg(strFolder, "first.msg", "First", delegate (MsgKit.Email p_objEmail)
             {
                 p_objEmail.BodyHtml = "<p>First</p>";
                 p_objEmail.InternetMessageId = "<first@example.com>";
                 p_objEmail.Attachments.Add(new MemoryStream(new byte[] { 1, 2, 3 }), "data.bin");
             });
-            WriteMsg(strFolder, "second.msg", "Second");
+            WriteMsg(strFolder, "second.msg", "Second", delegate (MsgKit.Email p_objEmail)
+            {
+                p_objEmail.Attachments.Add(new MemoryStream(new byte[] { 4 }), "data.bin");
+            });
 
             uint uiCount;
             List<Mail> lstMails = Scan(NewReader(strFolder, strDest), out uiCount);
@@ -70,7 +73,11 @@ namespace MessageProcessor.Tests
 
             Attachment objAttachment = (Attachment)Assert.Single(objMail.Attachments);
             Assert.Equal("data.bin", objAttachment.FileName);
-            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(strDest, "data.bin")));
+            Attachment objSecond = (Attachment)Assert.Single(lstMails.Single(p_objMail => p_objMail.Subject == "Second").Attachments);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(objAttachment.Attachment_Path));
+            Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(objSecond.Attachment_Path));
+            Assert.Contains(Path.Combine(strDest, "data.bin"), new[] { objAttachment.Attachment_Path, objSecond.Attachment_Path });
+            Assert.Equal(strDest, Path.GetDirectoryName(objSecond.Attachment_Path));
 
             Assert.Equal(strDest, Path.GetDirectoryName(objMail.m_strEMLFilePath));
             Assert.Contains("Subject: First", File.ReadAllText(objMail.m_strEMLFilePath));
