@@ -25,6 +25,7 @@ namespace MessageProcessor.Tests
             objReader.eGetFolder += delegate (Folder p_objFolder) { lstFolders.Add(p_objFolder); };
 
             Assert.Equal(1u, objReader.GetAllMailBoxes());
+            Assert.Equal(objReader.GetReaderGuid().ToString(), objMailbox.m_objMailboxID.m_strReaderID);
             objReader.GetAllFolders(null);
             objReader.GetAllFolders(new MailboxID(objMailbox.m_objMailboxID.m_strReaderID, ""));
             Assert.Empty(lstFolders);

@@ -186,7 +186,8 @@ namespace TORTEZA.MsgEngine
             m_objMSGAnalyserReaderLogger = new Logger.ExceptionLogger("MailAnalyser");
             m_strMSGFolderPathForMSG = p_strFolderPathForMSG;
             m_DestFolderPath = p_strDestFolderPath;
-            m_ReaderID = System.Guid.NewGuid().ToString();
+            m_ReaderGuid = System.Guid.NewGuid();
+            m_ReaderID = m_ReaderGuid.ToString();
             m_mailBoxId = new MailboxID(m_ReaderID, m_ReaderID);
             MessageClass.TempMailPath = p_strDestFolderPath;            
             init();
