@@ -727,9 +727,10 @@ namespace TORTEZA.MsgEngine
                             oAttach.Attachment_ID = new AttachmentID(m_readerId.ToString(), this.m_mailBoxId.m_strMailboxID, 
                                                                         p_MailObj.m_strFolderPath, objMail.m_objMail_ID.m_strMailID, iAttCount.ToString());
                             System.IO.Directory.CreateDirectory(MessageClass.TempMailPath);
-                            oAttach.Attachment_Path = System.IO.Path.Combine(MessageClass.TempMailPath, Path.GetFileName(lkAttachment.LongFileName ?? ""));
+                            string strAttachFileName = Path.GetFileName(lkAttachment.LongFileName ?? "");
+                            oAttach.Attachment_Path = System.IO.Path.Combine(MessageClass.TempMailPath, strAttachFileName);
                             if (Path.Exists(oAttach.Attachment_Path))
-                                oAttach.Attachment_Path = System.IO.Path.Combine(MessageClass.TempMailPath, Guid.NewGuid().ToString() + "_" + Path.GetFileName(lkAttachment.LongFileName));
+                                oAttach.Attachment_Path = System.IO.Path.Combine(MessageClass.TempMailPath, Guid.NewGuid().ToString() + "_" + strAttachFileName);
                             lkAttachment.Save(oAttach.Attachment_Path);
                             if (oAttach.Extension != null && oAttach.Extension.ToLower().Equals(".msg"))
                             {
