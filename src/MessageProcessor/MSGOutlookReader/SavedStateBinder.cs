@@ -14,11 +14,13 @@ namespace TORTEZA.MsgEngine
     /// </summary>
     internal class SavedStateBinder : SerializationBinder
     {
+        private static readonly List<Type> m_lstSavedTypes = new List<Type>(
+            Array.FindAll(typeof(Mail).Assembly.GetTypes(), p_objType => p_objType.Namespace == typeof(Mail).Namespace))
+            { typeof(Hashtable), typeof(ArrayList), typeof(Guid) };
+
         public override Type BindToType(string p_strAssemblyName, string p_strTypeName)
         {
-            List<Type> lstTypes = new List<Type> { typeof(Hashtable), typeof(ArrayList), typeof(Guid) };
-            lstTypes.AddRange(Array.FindAll(typeof(Mail).Assembly.GetTypes(), p_objType => p_objType.Namespace == typeof(Mail).Namespace));
-            Type objType = lstTypes.Find(p_objType => p_objType.FullName == p_strTypeName);
+            Type objType = m_lstSavedTypes.Find(p_objType => p_objType.FullName == p_strTypeName);
             if (objType == null)
                 throw new SerializationException("A saved reader holds no " + p_strTypeName + ".");
             return objType;
