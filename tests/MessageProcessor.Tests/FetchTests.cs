@@ -33,7 +33,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job3_AScanOnTheCallersThreadAnswersTheFileCount_AndItsMailsCanBeFetchedAgain()
+        public void AScanOnTheCallersThreadAnswersTheFileCount_AndItsMailsCanBeFetchedAgain()
         {
             MSGReader objReader = NewReader(m_strFolder, NewFolder());
             List<Mail> lstMails = new List<Mail>();
@@ -47,7 +47,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job6_AMailIsFetchedAgainById_UnlessTheFilterExcludesItOrItsFolderWasNeverScanned()
+        public void AMailIsFetchedAgainById_UnlessTheFilterExcludesItOrItsFolderWasNeverScanned()
         {
             MSGReader objReader = NewReader(m_strFolder, NewFolder());
             uint uiCount;
@@ -70,7 +70,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job7_AListOfMailIdsRaisesAndCountsEachMail()
+        public void AListOfMailIdsRaisesAndCountsEachMail()
         {
             MSGReader objReader = NewReader(m_strFolder, NewFolder());
             uint uiCount;
@@ -83,7 +83,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job8_AnAttachmentIsFetchedById_AndAnIdOfAFolderNeverScannedIsLogged()
+        public void AnAttachmentIsFetchedById_AndAnIdOfAFolderNeverScannedIsLogged()
         {
             MSGReader objReader = NewReader(m_strFolder, NewFolder());
             uint uiCount;

@@ -15,7 +15,7 @@ namespace MessageProcessor.Tests
     public class FolderScanTests
     {
         [Fact]
-        public void Job1_TheMailboxRaisesTheFolderOfMsgFiles_ButNotForAMissingOrEmptyId()
+        public void TheMailboxRaisesTheFolderOfMsgFiles_ButNotForAMissingOrEmptyId()
         {
             string strFolder = NewFolder();
             IReader objReader = NewReader(strFolder, NewFolder());
@@ -35,7 +35,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job2_AScanRaisesEveryMailWithItsPropertiesAndWritesItsCopies()
+        public void AScanRaisesEveryMailWithItsPropertiesAndWritesItsCopies()
         {
             string strFolder = NewFolder();
             string strDest = Path.Combine(NewFolder(), "not yet made");
@@ -87,7 +87,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job2_AScanOfAFolderThatIsNotThereCompletesWithNone()
+        public void AScanOfAFolderThatIsNotThereCompletesWithNone()
         {
             uint uiCount;
             List<Mail> lstMails = Scan(NewReader(Path.Combine(NewFolder(), "missing"), NewFolder()), out uiCount);
@@ -97,7 +97,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job11_AnErrorIsAppendedToTheLogAsADatedLine()
+        public void AnErrorIsAppendedToTheLogAsADatedLine()
         {
             string strFolder = NewFolder();
             WriteMsg(strFolder, "mail.msg", "Logged");

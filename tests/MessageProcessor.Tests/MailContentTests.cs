@@ -26,7 +26,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job4_AnInlineImageOfAnHtmlMailIsHidden_AndAnAttachedMsgIsEmbedded()
+        public void AnInlineImageOfAnHtmlMailIsHidden_AndAnAttachedMsgIsEmbedded()
         {
             string strInner = WriteMsg(NewFolder(), "inner.msg", "Inner");
             string strFolder = NewFolder();
@@ -50,7 +50,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job4_NoAttachmentOfAPlainTextMailIsHidden()
+        public void NoAttachmentOfAPlainTextMailIsHidden()
         {
             string strFolder = NewFolder();
             WriteMsg(strFolder, "plain.msg", "Plain", AddInlineImage);
@@ -62,7 +62,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job2_AnRtfMailIsReadWithItsRtfBody()
+        public void AnRtfMailIsReadWithItsRtfBody()
         {
             string strFolder = NewFolder();
             WriteMsg(strFolder, "rtf.msg", "Rtf", delegate (MsgKit.Email p_objEmail) { p_objEmail.BodyRtf = @"{\rtf1\ansi Rich}"; });
@@ -75,7 +75,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job5_AMimeMessageSavedAsMsgIsReadWithItsPartsAndAttachedMessages()
+        public void AMimeMessageSavedAsMsgIsReadWithItsPartsAndAttachedMessages()
         {
             MimeMessage objInner = new MimeMessage();
             objInner.From.Add(new MailboxAddress("Inner Sender", "inner@example.com"));

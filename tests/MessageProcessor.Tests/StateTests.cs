@@ -17,7 +17,7 @@ namespace MessageProcessor.Tests
     public class StateTests
     {
         [Fact]
-        public void Job9_ASavedReaderIsRestoredWithItsGuid_AndNothingElseIs()
+        public void ASavedReaderIsRestoredWithItsGuid_AndNothingElseIs()
         {
             string strFolder = NewFolder();
             string strStatePath = Path.Combine(strFolder, "reader.state");
@@ -53,7 +53,7 @@ namespace MessageProcessor.Tests
         }
 
         [Fact]
-        public void Job10_AStoppedReaderReadsNothingUntilItIsReset()
+        public void AStoppedReaderReadsNothingUntilItIsReset()
         {
             string strFolder = NewFolder();
             WriteMsg(strFolder, "first.msg", "First");
