@@ -753,13 +753,13 @@ namespace TORTEZA.MsgEngine
                             if (IsInlineAttachment(lkAttachment, p_asposeMailObj.BodyType))
                             {
                                 oAttach.Hidden = true;
-                                oAttach.ContentID = lkAttachment.GetPropertyString(0x3712001FL);
+                                oAttach.ContentID = lkAttachment.GetPropertyString(MapiPropertyTag.PR_ATTACH_CONTENT_ID_W);
 
                                 if (null == oAttach.ContentID)
                                 {
                                     try
                                     {
-                                        oAttach.ContentID = lkAttachment.GetPropertyString(0x3712001EL);
+                                        oAttach.ContentID = lkAttachment.GetPropertyString(MapiPropertyTag.PR_ATTACH_CONTENT_ID);
                                     }
                                     catch (Exception ex)
                                     {
