@@ -154,7 +154,7 @@ namespace Aspose.Email.Outlook
                 {
                     MapiRecipient objMapiRecipient = new MapiRecipient();
                     // MsgReader numbers To, Cc and Bcc as MAPI does.
-                    objMapiRecipient.RecipientType = (MapiRecipientType)(int)objRecipient.Type.GetValueOrDefault();
+                    objMapiRecipient.RecipientType = (MapiRecipientType)objRecipient.Type.GetValueOrDefault();
                     objMapiRecipient.EmailAddress = objRecipient.Email;
                     objMapiRecipient.DisplayName = objRecipient.DisplayName;
                     objRecipients.Add(objMapiRecipient);
