@@ -357,9 +357,9 @@ namespace TORTEZA.MsgEngine
                     string strFolderPath = objEmailId.m_strFolderPath;
                     if (System.IO.Directory.Exists(strFolderPath))
                     {
-                        string[] eMls = System.IO.Directory.GetFiles(strFolderPath, "*.msg");                        
+                        string[] strMsgFiles = System.IO.Directory.GetFiles(strFolderPath, "*.msg");                        
 
-                        for (int iCounter = 0; iCounter < eMls.Length; iCounter++)
+                        for (int iCounter = 0; iCounter < strMsgFiles.Length; iCounter++)
                         {
                             try
                             {
@@ -367,7 +367,7 @@ namespace TORTEZA.MsgEngine
                                 {
                                     break;
                                 }
-                                objMail = getMailObj(eMls[iCounter], objEmailId.m_strFolderID);
+                                objMail = getMailObj(strMsgFiles[iCounter], objEmailId.m_strFolderID);
                                 if (null != objMail)
                                     uiItemCount++;
                                 
@@ -1542,13 +1542,13 @@ namespace TORTEZA.MsgEngine
                     string strFolderPath = objEmailId.m_strFolderPath;
                     if (System.IO.Directory.Exists(strFolderPath))
                     {
-                        string[] eMls = System.IO.Directory.GetFiles(strFolderPath, "*.msg");
-                        uiItemCount = (uint)eMls.Length;
-                        for (int iCounter = 0; iCounter < eMls.Length; iCounter++)
+                        string[] strMsgFiles = System.IO.Directory.GetFiles(strFolderPath, "*.msg");
+                        uiItemCount = (uint)strMsgFiles.Length;
+                        for (int iCounter = 0; iCounter < strMsgFiles.Length; iCounter++)
                         {
                             try
                             {                               
-                                getMailObj(eMls[iCounter], p_objFolderIds.m_strFolderID);
+                                getMailObj(strMsgFiles[iCounter], p_objFolderIds.m_strFolderID);
                             }
                             catch (Exception exp)
                             {
@@ -1658,18 +1658,18 @@ namespace TORTEZA.MsgEngine
                 if (eMls != null && eMls.Length > 0)
                 {
                     
-                        foreach (string strMsgFilePath in eMls)
+                        foreach (string strEmlFilePath in eMls)
                         {
                             try
                             {
                                 TORTEZA.SysMessagingItems.Mail objMail = null;
                                 //we're passing by reference so we can make changes in the method
-                                SetMailProperty(ref objMail, p_objFolderId, strMsgFilePath);
+                                SetMailProperty(ref objMail, p_objFolderId, strEmlFilePath);
                                 if (objMail != null)
                                 {
                                     DataRow objDataRow = objDtMailId_MailPath.NewRow();
                                     objDataRow[0] = objMail.m_objMailID.m_strMailID;
-                                    objDataRow[1] = strMsgFilePath;
+                                    objDataRow[1] = strEmlFilePath;
                                     objDtMailId_MailPath.Rows.Add(objDataRow);
                                     if (null != MailFound)
                                     {
